@@ -1,0 +1,1 @@
+# Stand-in for the Bravivio AI local model engine.
