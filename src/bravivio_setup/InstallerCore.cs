@@ -115,7 +115,7 @@ namespace IxlaLix
             string iconPath = Path.Combine(targetDir, "bravivio", "assets", "bravivio.ico");
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             string desktopShortcut = Path.Combine(desktop, "Bravivio AI.lnk");
-            string startMenuShortcut = Path.Combine(targetDir, "Bravivio AI.lnk");
+            string folderShortcut = Path.Combine(targetDir, "Bravivio AI.lnk");
 
             if (includeDesktop)
             {
@@ -130,9 +130,9 @@ namespace IxlaLix
             string launcher = launcherPath.Replace("'", "''");
             string target = targetDir.Replace("'", "''");
             string desk = desktopShortcut.Replace("'", "''");
-            string start = startMenuShortcut.Replace("'", "''");
+            string folderLnk = folderShortcut.Replace("'", "''");
             string iconClause = File.Exists(iconPath) ? "$s.IconLocation = '" + iconPath.Replace("'", "''") + ",0'; " : "";
-            string shortcutTargetsList = includeDesktop ? ("@('" + desk + "', '" + start + "')") : ("@('" + start + "')");
+            string shortcutTargetsList = includeDesktop ? ("@('" + desk + "', '" + folderLnk + "')") : ("@('" + folderLnk + "')");
             string combinedPS =
                 "$useSignedExe = $false; " +
                 "try { $sig = Get-AuthenticodeSignature -LiteralPath '" + exe + "' -ErrorAction SilentlyContinue; " +
