@@ -35,7 +35,7 @@ namespace IxlaLix
 
             try
             {
-                this.Icon = Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath);
+                this.Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
             }
             catch {}
 
@@ -276,11 +276,10 @@ namespace IxlaLix
 
             try
             {
-                var currentDir = targetDir;
-                InstallerCore.ExtractPayload(currentDir, delegate(int pct, string msg) {
+                InstallerCore.ExtractPayload(targetDir, delegate(int pct, string msg) {
                     progressBar.Value = Math.Max(0, Math.Min(100, pct));
                     statusLabel.Text = msg;
-                    System.Windows.Forms.Application.DoEvents();
+                    Application.DoEvents();
                 });
 
                 InstallerCore.CreateShortcuts(targetDir, desktopShortcutBox.Checked);

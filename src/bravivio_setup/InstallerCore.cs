@@ -195,7 +195,7 @@ namespace IxlaLix
             try { SetProcessDPIAware(); } catch { }
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new SetupForm(defaultDir, IxlaLix.InstallerCore.ReadEmbeddedEula()));
+            Application.Run(new SetupForm(defaultDir, ReadEmbeddedEula()));
             return 0;
         }
     }
