@@ -19,7 +19,7 @@ namespace IxlaLix
         {
             SuspendLayout();
 
-            // --- Form cleanup & native look ---
+            // --- Form & native look ---
             this.AutoScaleDimensions = new SizeF(96F, 96F);
             this.AutoScaleMode = AutoScaleMode.Dpi;
             this.Text = "Bravivio AI — Workstation Setup v4.0.0";
